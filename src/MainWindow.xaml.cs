@@ -20,6 +20,11 @@ namespace SeaEnv
         private static List<string> ipList = new List<string>();
         private static int ucCount = 0;
 
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// The list is rebuilt from the live connection indices, which start at 1, skipping the
         /// peer that is leaving.
@@ -123,6 +128,12 @@ namespace SeaEnv
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            socket = new EasySocketX.EasySocketXX();
+            socket.OnSConnect += Socket_OnSConnect;
+            socket.OnSConnected += Socket_OnSConnected;
+            socket.OnSDisconnect += Socket_OnSDisconnect;
+            socket.OnSDataReceiveString += Socket_OnSDataReceiveString;
+            StartServer();
         }
 
         private void Socket_OnSConnected(string DataID, string LocalName, string PeerIP, string PeerPort, string IP, string Port, int UserDataSize, int UserDataPoint)
