@@ -16,7 +16,7 @@ namespace SeaEnv
     {
         private EasySocketX.EasySocketXX socket;
         private string _recvPacket;
-        private bool isStop = false;
+        private bool isRunning = false;
         private static List<string> ipList = new List<string>();
         private static int ucCount = 0;
 
@@ -50,15 +50,15 @@ namespace SeaEnv
 
         private void btFoward_Click(object sender, RoutedEventArgs e)
         {
-            // isStop is set when a direction is sent, so a second direction command is refused
+            // isRunning is set when a direction is sent, so a second direction command is refused
             // while the mechanism is reported as running.
-            if (isStop == false)
+            if (isRunning == false)
             {
                 if (socket.SConnectedCount > 0)
                 {
 
                     socket.SBrodcastMsg("$FOWD#" + "\r\n");
-                    isStop = true;
+                    isRunning = true;
                     listData.Items.Add("[" + DateTime.Now.ToString() + "] [Brodcasting] >> FOWD");
                     
                 }
@@ -82,7 +82,7 @@ namespace SeaEnv
             {
 
 
-                // Stop is sent regardless of isStop so the operator can always halt the devices.
+                // Stop is sent regardless of isRunning so the operator can always halt the devices.
                 socket.SBrodcastMsg("$STOP#" + "\r\n");
                 listData.Items.Add("[" + DateTime.Now.ToString() + "] [Brodcasting] >> STOP");
             }
@@ -96,13 +96,13 @@ namespace SeaEnv
 
         private void btBack_Click(object sender, RoutedEventArgs e)
         {
-            if (isStop == false)
+            if (isRunning == false)
             {
                 if (socket.SConnectedCount > 0)
                 {
 
                     socket.SBrodcastMsg("$BACK#" + "\r\n");
-                    isStop = true;
+                    isRunning = true;
                     listData.Items.Add("[" + DateTime.Now.ToString() + "] [Brodcasting] >> BACK");
 
                 }
@@ -214,9 +214,9 @@ namespace SeaEnv
                         else if (_recvPacket == "STOP")
                         {
                             lbStatus.Content = "정지상태...";
-                            // Only a reported STOP clears isStop, so forward and reverse stay
+                            // Only a reported STOP clears isRunning, so forward and reverse stay
                             // locked until a device confirms it has stopped.
-                            isStop = false;
+                            isRunning = false;
 
                         }
                         // The whole received chunk is logged, not just the finished packet, so one
