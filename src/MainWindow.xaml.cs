@@ -45,7 +45,7 @@ namespace SeaEnv
         {
             // The ID takes the form ip(port), which the connected handler splits on '(' to recover
             // the address.
-            SaveDataID = PeerIP + "(" +PeerPort.ToString() + ")";
+            SaveDataID = PeerIP + "(" +PeerPort + ")";
         }
 
         private void btFoward_Click(object sender, RoutedEventArgs e)
@@ -258,8 +258,8 @@ namespace SeaEnv
             if(socket.SConnectedCount > 0)
             {
                 // The combo box is editable, so its text is sent as typed, e.g. "30" gives $TI30#.
-                socket.SBrodcastMsg("$TI" + cbTimer.Text.ToString() + "#" + "\r\n");
-                listData.Items.Add("[" + DateTime.Now.ToString() + "] [Brodcasting] >> SET TIMER :" + cbTimer.Text.ToString() + " s");
+                socket.SBrodcastMsg("$TI" + cbTimer.Text + "#" + "\r\n");
+                listData.Items.Add("[" + DateTime.Now.ToString() + "] [Brodcasting] >> SET TIMER :" + cbTimer.Text + " s");
             }
             else
             {
